@@ -461,9 +461,9 @@ namespace CALTATRA.RFIDReader
             }
             if (Result == 0)
             {
-                // Tag parameters are fetched only after a successful identify. Write_Array is
-                // passed as the driver's data buffer and is overwritten by it.
-                c_get_transponder_parameters(ref TagType, ref TagMaxLength, ref TagSystem, ref TagxTraParam, Write_Array);
+                // Tag parameters are fetched only after a successful identify. The driver fills
+                // the scratch buffer Dummy_Array, so Write_Array keeps the bytes to be written.
+                c_get_transponder_parameters(ref TagType, ref TagMaxLength, ref TagSystem, ref TagxTraParam, Dummy_Array);
             }
             return Result;
 
