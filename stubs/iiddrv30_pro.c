@@ -4,7 +4,8 @@
  * the reader, its port and the tags in the field in this process, set by the environment:
  *   IIDDRV_PORT       the port the reader is plugged into (default "COM1:")
  *   IIDDRV_READER_ID  the number the reader answers with; unset means no reader on the port
- *   IIDDRV_TAGS       the UIDs in hex of the tags in the field, separated by commas
+ *   IIDDRV_TAGS       the UIDs in hex of the tags in the field, separated by commas; each
+ *                     identify answers the next one in turn, from the first after c_initialize
  * Results: 0 is success, anything else an error. Data buffers are length-prefixed:
  * Data[0] is the count, then the bytes.
  * Build: gcc -shared -fPIC -o stubs/IIDDRV30_PRO.DLL stubs/iiddrv30_pro.c
@@ -124,6 +125,7 @@ unsigned char c_initialize(void)
         return ERR_PORT;
     }
     port_handle = next_handle++;
+    next_tag = 0;
     return OK;
 }
 
