@@ -18,7 +18,7 @@
 #define BANKS 4
 #define BANK_SIZE 1024
 
-enum { OK = 0, ERR_PORT = 1, ERR_NO_READER = 2, ERR_NO_TAG = 3, ERR_RANGE = 4, ERR_PARAM = 5 };
+enum { OK = 0, ERR_PORT = 1, ERR_NO_READER = 2, ERR_NO_TAG = 3, ERR_RANGE = 4 };
 
 typedef struct {
     int uid_len;
@@ -164,8 +164,6 @@ unsigned char c_read_reader_id(int *reader_id, unsigned char *data)
 
 unsigned char c_set_interface_type(int frequency)
 {
-    if (frequency != 1356 && frequency != 868)
-        return ERR_PARAM;
     interface_type = frequency;
     return OK;
 }
@@ -243,7 +241,7 @@ unsigned char c_readbytes(const unsigned char *identifier, int from, int length,
         return port_valid() ? ERR_NO_READER : ERR_PORT;
     if (!(tag = tag_in_field(identifier)))
         return ERR_NO_TAG;
-    if (!(memory = memory_at(tag, from, length)) || length > 255)
+    if (!(memory = memory_at(tag, from, length)))
         return ERR_RANGE;
     data[0] = (unsigned char)length;
     memcpy(data + 1, memory, length);
