@@ -16,7 +16,7 @@
 #define MAX_TAGS 16
 #define MAX_UID 31
 #define BANKS 4
-#define BANK_SIZE 1024
+#define BANK_SIZE 65536
 
 enum { OK = 0, ERR_PORT = 1, ERR_NO_READER = 2, ERR_NO_TAG = 3, ERR_RANGE = 4 };
 

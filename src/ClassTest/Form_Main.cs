@@ -929,7 +929,7 @@ namespace CALTATRA.ClassTest
                 {
                     // Convert.ToByte throws OverflowException above 255; the 128 limit checked in
                     // button_Read_Click and button_Write_Click keeps the byte count in range.
-                    ergeb = Reader.Reader_ReadData(Convert.ToByte(numeric_Block.Value), Convert.ToInt16(numeric_Addr.Value), Convert.ToByte(numeric_Bytes.Value));
+                    ergeb = Reader.Reader_ReadData(Convert.ToByte(numeric_Block.Value), Convert.ToInt32(numeric_Addr.Value), Convert.ToByte(numeric_Bytes.Value));
                     if ((ergeb == 0))
                     {
 
@@ -1017,7 +1017,7 @@ namespace CALTATRA.ClassTest
                 StatusBar_Main.Refresh();
                 // The byte count comes from numeric_Bytes, not from how many values were typed;
                 // slots past the typed values hold the zeros written in button_Write_Click.
-                ergeb = Reader.Reader_WriteData(Convert.ToByte(numeric_Block.Value), Convert.ToInt16(numeric_Addr.Value), Convert.ToByte(numeric_Bytes.Value));
+                ergeb = Reader.Reader_WriteData(Convert.ToByte(numeric_Block.Value), Convert.ToInt32(numeric_Addr.Value), Convert.ToByte(numeric_Bytes.Value));
                 if ((ergeb == 0))
                 {
                     BeepFunction.SuccessBeep();

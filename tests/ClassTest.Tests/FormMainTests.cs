@@ -174,6 +174,8 @@ namespace ClassTest.Tests
             Assert.Equal("03-04", Read(3, 2, 2));
             Tick("timer_Read_Tick");
             Assert.False(Get<Timer>("Timer_Read").Enabled);
+            Write(3, 40000, 2, "0A 0B");
+            Assert.Equal("0A-0B", Read(3, 40000, 2));
         }
 
         [Theory]
