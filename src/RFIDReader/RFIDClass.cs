@@ -264,7 +264,7 @@ namespace CALTATRA.RFIDReader
         /// </summary>
         public Int32 Driver_SetTimeOut(Int32 _to)
         {
-            return c_set_timeout(DriverTimeOut);
+            return c_set_timeout(_to);
         }
 
         /// <summary>

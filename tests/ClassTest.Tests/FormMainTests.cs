@@ -216,6 +216,8 @@ namespace ClassTest.Tests
             Start(null, "7", null);
             Get<NumericUpDown>("numericUpDown_Timeout").Value = 1230;
             Assert.Equal(1230, new RFIDClass().DriverTimeOut);
+            Get<RFIDClass>("Reader").Driver_SetTimeOut(1500);
+            Assert.Equal(1500, new RFIDClass().DriverTimeOut);
         }
 
         [Fact]
