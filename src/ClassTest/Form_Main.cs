@@ -176,6 +176,8 @@ namespace CALTATRA.ClassTest
             Timer_Scan.Enabled = false;
             Timer_CheckReader.Enabled = false;
             Timer_ReadText.Enabled = false;
+            Timer_Read.Enabled = false;
+            Timer_Write.Enabled = false;
 
             Reader.Reader_CloseInterface();
             BeepFunction.SuccessBeep();
