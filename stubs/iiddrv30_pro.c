@@ -233,16 +233,25 @@ unsigned char c_get_transponder_parameters(int *tag_type, int *max_length, int *
     return OK;
 }
 
-unsigned char c_readbytes(const unsigned char *identifier, int from, int length, unsigned char *data)
+/* Finds the memory at from..from+length of the tag in the field with this identifier. */
+static unsigned char tag_memory(const unsigned char *identifier, int from, int length, unsigned char **memory)
 {
     tag_t *tag;
-    unsigned char *memory;
     if (!reader_ready())
         return port_valid() ? ERR_NO_READER : ERR_PORT;
     if (!(tag = tag_in_field(identifier)))
         return ERR_NO_TAG;
-    if (!(memory = memory_at(tag, from, length)))
+    if (!(*memory = memory_at(tag, from, length)))
         return ERR_RANGE;
+    return OK;
+}
+
+unsigned char c_readbytes(const unsigned char *identifier, int from, int length, unsigned char *data)
+{
+    unsigned char *memory;
+    unsigned char result = tag_memory(identifier, from, length, &memory);
+    if (result != OK)
+        return result;
     data[0] = (unsigned char)length;
     memcpy(data + 1, memory, length);
     return OK;
@@ -251,15 +260,11 @@ unsigned char c_readbytes(const unsigned char *identifier, int from, int length,
 unsigned char c_writebytes(const unsigned char *identifier, int from, int length, const unsigned char *data,
                            int locked)
 {
-    tag_t *tag;
     unsigned char *memory;
+    unsigned char result = tag_memory(identifier, from, length, &memory);
     (void)locked;
-    if (!reader_ready())
-        return port_valid() ? ERR_NO_READER : ERR_PORT;
-    if (!(tag = tag_in_field(identifier)))
-        return ERR_NO_TAG;
-    if (!(memory = memory_at(tag, from, length)))
-        return ERR_RANGE;
+    if (result != OK)
+        return result;
     memcpy(memory, data, length);
     return OK;
 }
