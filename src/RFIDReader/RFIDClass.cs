@@ -329,7 +329,7 @@ namespace CALTATRA.RFIDReader
             byte[] l_array = new byte[Identifier[0]];
             for (int count = 0; count < l_array.Length; count++)
             {
-                l_array[count] = (byte)Identifier[count + 1];
+                l_array[count] = Identifier[count + 1];
             }
 
             // On UHF, writes go to transponder page 3. The page is selected before each write so
@@ -363,7 +363,7 @@ namespace CALTATRA.RFIDReader
 
             for (int count = 0; count < l_array.Length; count++)
             {
-                l_array[count] = (byte)Identifier[count + 1];
+                l_array[count] = Identifier[count + 1];
             }
             Result = c_readbytes(l_array, From, Length, Read_Array);
             return Result;
@@ -387,7 +387,7 @@ namespace CALTATRA.RFIDReader
                 byte[] l_array = new byte[Identifier[0]];
                 for (int count = 0; count < l_array.Length; count++)
                 {
-                    l_array[count] = (byte)Identifier[count + 1];
+                    l_array[count] = Identifier[count + 1];
                 }
 
                 // The caller's databank becomes the transponder page on UHF. On HF no page is set.
@@ -418,7 +418,7 @@ namespace CALTATRA.RFIDReader
                 byte[] l_array = new byte[Identifier[0]];
                 for (int count = 0; count < l_array.Length; count++)
                 {
-                    l_array[count] = (byte)Identifier[count + 1];
+                    l_array[count] = Identifier[count + 1];
                 }
 
                 // The databank is selected as the page on both interfaces before reading.
