@@ -122,7 +122,7 @@ namespace CALTATRA.ClassTest
             // these settings work for both the bluetooth and the wireless sled units
             Reader.PortName = "COM1:";
             Reader.PortType = 0;         // PXA serial port (this is hardwired to COM1: for ITG500)
-            Reader.InterfaceType = 1356;
+            Reader.InterfaceType = (int)RFIDClass.InterfaceTypes.HF;
             Reader.DriverTimeOut = 500;  // 0.5sec total timeout for changing reader parameters
             Reader.DriverSystemMask = 3; // serial port, WinCE start it up
             // END of required settings values
@@ -137,7 +137,7 @@ namespace CALTATRA.ClassTest
                 // can still set default values, and test them later
                 Reader.PortName = "COM1:";
                 Reader.PortType = 0;         // PXA serial port (this is hardwired to COM1: for ITG500s)
-                Reader.InterfaceType = 1356;
+                Reader.InterfaceType = (int)RFIDClass.InterfaceTypes.HF;
                 Reader.DriverTimeOut = 500;  // 0.5s total timeout for changing reader parameters
                 Reader.DriverSystemMask = 3; // serial port, WinCE starts it up
                 Reader.Driver_SetParameters(RFIDClass.ScanFunctions.LEGIC);

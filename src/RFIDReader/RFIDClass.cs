@@ -284,7 +284,7 @@ namespace CALTATRA.RFIDReader
                 case ScanFunctions.UHF:
                     InterfaceType = (Int32)InterfaceTypes.UHF;
                     ProtocolType = (Int32)ProtocolTypes.intProtv4;
-                    DriverSystemMask = 1;		// UHF EPCG2
+                    DriverSystemMask = (UInt32)SystemMasks.UHFEPCG2;
                     break;
             }
             // The interface type is passed as a frequency value, 1356 for HF and 868 for UHF.
