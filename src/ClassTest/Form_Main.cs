@@ -19,8 +19,8 @@ namespace CALTATRA.ClassTest
         private static string Strg, OLD_UIDText="";
         private System.Windows.Forms.StatusBar StatusBar_Main;
         private System.Windows.Forms.MainMenu mainMenu;
-        private System.Windows.Forms.MenuItem menuItem1;
-        private System.Windows.Forms.MenuItem menuItem3;
+        private System.Windows.Forms.MenuItem menuItem_Program;
+        private System.Windows.Forms.MenuItem menuItem_InitReader;
         private System.Windows.Forms.TabPage tabPage_Identify;
         private System.Windows.Forms.Button button_ReadTag;
         private System.Windows.Forms.Timer Timer_Scan;
@@ -43,15 +43,15 @@ namespace CALTATRA.ClassTest
         private System.Windows.Forms.MenuItem menuItem_Quit;
         private CALTATRA.RFIDReader.RFIDClass Reader; // caltatra reader class 
         private System.Windows.Forms.TabPage tabPage_ReadWrite;
-        private System.Windows.Forms.Label label1;
+        private System.Windows.Forms.Label label_Block;
         private System.Windows.Forms.NumericUpDown numeric_Block;
         private System.Windows.Forms.TextBox Edit_RW;
         private System.Windows.Forms.Button button_Write;
         private System.Windows.Forms.Button button_Read;
         private System.Windows.Forms.NumericUpDown numeric_Bytes;
-        private System.Windows.Forms.Label label3;
+        private System.Windows.Forms.Label label_Bytes;
         private System.Windows.Forms.NumericUpDown numeric_Addr;
-        private System.Windows.Forms.Label label2;
+        private System.Windows.Forms.Label label_Addr;
         private System.Windows.Forms.Timer Timer_Read;
         private System.Windows.Forms.Timer Timer_Write;
         private System.Windows.Forms.TabPage tabPage_LEGIC;
@@ -59,9 +59,9 @@ namespace CALTATRA.ClassTest
         private System.Windows.Forms.Label label_LEGICData;
         private RadioButton radioButton_HF;
         private RadioButton radioButton_UHF;
-        private Button button2;
+        private Button button_LEGICCancel;
         private Panel panel_RW;
-        private Button button1;
+        private Button button_RWCancel;
 
         public string ErrorText // error text string coded here so we can display it in all the forms
         {
@@ -193,10 +193,10 @@ namespace CALTATRA.ClassTest
         {
 			this.StatusBar_Main = new System.Windows.Forms.StatusBar();
 			this.mainMenu = new System.Windows.Forms.MainMenu();
-			this.menuItem1 = new System.Windows.Forms.MenuItem();
+			this.menuItem_Program = new System.Windows.Forms.MenuItem();
 			this.menuItem_About = new System.Windows.Forms.MenuItem();
 			this.menuItem_Quit = new System.Windows.Forms.MenuItem();
-			this.menuItem3 = new System.Windows.Forms.MenuItem();
+			this.menuItem_InitReader = new System.Windows.Forms.MenuItem();
 			this.tabControl_Main = new System.Windows.Forms.TabControl();
 			this.tabPage_Identify = new System.Windows.Forms.TabPage();
 			this.radioButton_UHF = new System.Windows.Forms.RadioButton();
@@ -206,18 +206,18 @@ namespace CALTATRA.ClassTest
 			this.button_Cancel = new System.Windows.Forms.Button();
 			this.button_ReadTag = new System.Windows.Forms.Button();
 			this.tabPage_ReadWrite = new System.Windows.Forms.TabPage();
-			this.button1 = new System.Windows.Forms.Button();
+			this.button_RWCancel = new System.Windows.Forms.Button();
 			this.Edit_RW = new System.Windows.Forms.TextBox();
 			this.button_Write = new System.Windows.Forms.Button();
 			this.button_Read = new System.Windows.Forms.Button();
 			this.numeric_Bytes = new System.Windows.Forms.NumericUpDown();
-			this.label3 = new System.Windows.Forms.Label();
+			this.label_Bytes = new System.Windows.Forms.Label();
 			this.numeric_Addr = new System.Windows.Forms.NumericUpDown();
-			this.label2 = new System.Windows.Forms.Label();
+			this.label_Addr = new System.Windows.Forms.Label();
 			this.numeric_Block = new System.Windows.Forms.NumericUpDown();
-			this.label1 = new System.Windows.Forms.Label();
+			this.label_Block = new System.Windows.Forms.Label();
 			this.tabPage_LEGIC = new System.Windows.Forms.TabPage();
-			this.button2 = new System.Windows.Forms.Button();
+			this.button_LEGICCancel = new System.Windows.Forms.Button();
 			this.label_LEGICData = new System.Windows.Forms.Label();
 			this.button_LEGICReadData = new System.Windows.Forms.Button();
 			this.tabPage_Settings = new System.Windows.Forms.TabPage();
@@ -247,14 +247,14 @@ namespace CALTATRA.ClassTest
 			// 
 			// mainMenu
 			// 
-			this.mainMenu.MenuItems.Add(this.menuItem1);
-			this.mainMenu.MenuItems.Add(this.menuItem3);
+			this.mainMenu.MenuItems.Add(this.menuItem_Program);
+			this.mainMenu.MenuItems.Add(this.menuItem_InitReader);
 			// 
-			// menuItem1
+			// menuItem_Program
 			// 
-			this.menuItem1.MenuItems.Add(this.menuItem_About);
-			this.menuItem1.MenuItems.Add(this.menuItem_Quit);
-			this.menuItem1.Text = "Program";
+			this.menuItem_Program.MenuItems.Add(this.menuItem_About);
+			this.menuItem_Program.MenuItems.Add(this.menuItem_Quit);
+			this.menuItem_Program.Text = "Program";
 			// 
 			// menuItem_About
 			// 
@@ -266,10 +266,10 @@ namespace CALTATRA.ClassTest
 			this.menuItem_Quit.Text = "Quit";
 			this.menuItem_Quit.Click += new System.EventHandler(this.menuItem_Quit_Click);
 			// 
-			// menuItem3
+			// menuItem_InitReader
 			// 
-			this.menuItem3.Text = "Initialize Reader";
-			this.menuItem3.Click += new System.EventHandler(this.menuItem3_Click);
+			this.menuItem_InitReader.Text = "Initialize Reader";
+			this.menuItem_InitReader.Click += new System.EventHandler(this.menuItem_InitReader_Click);
 			// 
 			// tabControl_Main
 			// 
@@ -354,30 +354,30 @@ namespace CALTATRA.ClassTest
 			// 
 			// tabPage_ReadWrite
 			// 
-			this.tabPage_ReadWrite.Controls.Add(this.button1);
+			this.tabPage_ReadWrite.Controls.Add(this.button_RWCancel);
 			this.tabPage_ReadWrite.Controls.Add(this.Edit_RW);
 			this.tabPage_ReadWrite.Controls.Add(this.button_Write);
 			this.tabPage_ReadWrite.Controls.Add(this.button_Read);
 			this.tabPage_ReadWrite.Controls.Add(this.numeric_Bytes);
-			this.tabPage_ReadWrite.Controls.Add(this.label3);
+			this.tabPage_ReadWrite.Controls.Add(this.label_Bytes);
 			this.tabPage_ReadWrite.Controls.Add(this.numeric_Addr);
-			this.tabPage_ReadWrite.Controls.Add(this.label2);
+			this.tabPage_ReadWrite.Controls.Add(this.label_Addr);
 			this.tabPage_ReadWrite.Controls.Add(this.numeric_Block);
-			this.tabPage_ReadWrite.Controls.Add(this.label1);
+			this.tabPage_ReadWrite.Controls.Add(this.label_Block);
 			this.tabPage_ReadWrite.Location = new System.Drawing.Point(0, 0);
 			this.tabPage_ReadWrite.Name = "tabPage_ReadWrite";
 			this.tabPage_ReadWrite.Size = new System.Drawing.Size(232, 247);
 			this.tabPage_ReadWrite.Text = "Read/Write";
 			// 
-			// button1
+			// button_RWCancel
 			// 
-			this.button1.Font = new System.Drawing.Font("Microsoft Sans Serif", 8.25F, System.Drawing.FontStyle.Bold);
-			this.button1.Location = new System.Drawing.Point(155, 33);
-			this.button1.Name = "button1";
-			this.button1.Size = new System.Drawing.Size(84, 18);
-			this.button1.TabIndex = 14;
-			this.button1.Text = "Cancel";
-			this.button1.Click += new System.EventHandler(this.button1_Click);
+			this.button_RWCancel.Font = new System.Drawing.Font("Microsoft Sans Serif", 8.25F, System.Drawing.FontStyle.Bold);
+			this.button_RWCancel.Location = new System.Drawing.Point(155, 33);
+			this.button_RWCancel.Name = "button_RWCancel";
+			this.button_RWCancel.Size = new System.Drawing.Size(84, 18);
+			this.button_RWCancel.TabIndex = 14;
+			this.button_RWCancel.Text = "Cancel";
+			this.button_RWCancel.Click += new System.EventHandler(this.button_RWCancel_Click);
 			// 
 			// Edit_RW
 			// 
@@ -436,12 +436,12 @@ namespace CALTATRA.ClassTest
             0,
             0});
 			// 
-			// label3
+			// label_Bytes
 			// 
-			this.label3.Location = new System.Drawing.Point(7, 32);
-			this.label3.Name = "label3";
-			this.label3.Size = new System.Drawing.Size(96, 16);
-			this.label3.Text = "Num of Bytes: ";
+			this.label_Bytes.Location = new System.Drawing.Point(7, 32);
+			this.label_Bytes.Name = "label_Bytes";
+			this.label_Bytes.Size = new System.Drawing.Size(96, 16);
+			this.label_Bytes.Text = "Num of Bytes: ";
 			// 
 			// numeric_Addr
 			// 
@@ -460,12 +460,12 @@ namespace CALTATRA.ClassTest
 			this.numeric_Addr.Size = new System.Drawing.Size(66, 22);
 			this.numeric_Addr.TabIndex = 5;
 			// 
-			// label2
+			// label_Addr
 			// 
-			this.label2.Location = new System.Drawing.Point(121, 10);
-			this.label2.Name = "label2";
-			this.label2.Size = new System.Drawing.Size(54, 16);
-			this.label2.Text = "Address: ";
+			this.label_Addr.Location = new System.Drawing.Point(121, 10);
+			this.label_Addr.Name = "label_Addr";
+			this.label_Addr.Size = new System.Drawing.Size(54, 16);
+			this.label_Addr.Text = "Address: ";
 			// 
 			// numeric_Block
 			// 
@@ -484,16 +484,16 @@ namespace CALTATRA.ClassTest
             0,
             0});
 			// 
-			// label1
+			// label_Block
 			// 
-			this.label1.Location = new System.Drawing.Point(7, 10);
-			this.label1.Name = "label1";
-			this.label1.Size = new System.Drawing.Size(78, 16);
-			this.label1.Text = "Mem Block: ";
+			this.label_Block.Location = new System.Drawing.Point(7, 10);
+			this.label_Block.Name = "label_Block";
+			this.label_Block.Size = new System.Drawing.Size(78, 16);
+			this.label_Block.Text = "Mem Block: ";
 			// 
 			// tabPage_LEGIC
 			// 
-			this.tabPage_LEGIC.Controls.Add(this.button2);
+			this.tabPage_LEGIC.Controls.Add(this.button_LEGICCancel);
 			this.tabPage_LEGIC.Controls.Add(this.label_LEGICData);
 			this.tabPage_LEGIC.Controls.Add(this.button_LEGICReadData);
 			this.tabPage_LEGIC.Location = new System.Drawing.Point(0, 0);
@@ -501,16 +501,16 @@ namespace CALTATRA.ClassTest
 			this.tabPage_LEGIC.Size = new System.Drawing.Size(232, 247);
 			this.tabPage_LEGIC.Text = "LEGIC";
 			// 
-			// button2
+			// button_LEGICCancel
 			// 
-			this.button2.BackColor = System.Drawing.Color.Red;
-			this.button2.Font = new System.Drawing.Font("Microsoft Sans Serif", 8.25F, System.Drawing.FontStyle.Bold);
-			this.button2.Location = new System.Drawing.Point(152, 76);
-			this.button2.Name = "button2";
-			this.button2.Size = new System.Drawing.Size(81, 32);
-			this.button2.TabIndex = 3;
-			this.button2.Text = "Cancel";
-			this.button2.Click += new System.EventHandler(this.button2_Click);
+			this.button_LEGICCancel.BackColor = System.Drawing.Color.Red;
+			this.button_LEGICCancel.Font = new System.Drawing.Font("Microsoft Sans Serif", 8.25F, System.Drawing.FontStyle.Bold);
+			this.button_LEGICCancel.Location = new System.Drawing.Point(152, 76);
+			this.button_LEGICCancel.Name = "button_LEGICCancel";
+			this.button_LEGICCancel.Size = new System.Drawing.Size(81, 32);
+			this.button_LEGICCancel.TabIndex = 3;
+			this.button_LEGICCancel.Text = "Cancel";
+			this.button_LEGICCancel.Click += new System.EventHandler(this.button_LEGICCancel_Click);
 			// 
 			// label_LEGICData
 			// 
@@ -1087,12 +1087,12 @@ namespace CALTATRA.ClassTest
             Timer_Write.Enabled = true;
         }
 
-        private void button1_Click(object sender, System.EventArgs e)
+        private void button_RWCancel_Click(object sender, System.EventArgs e)
         {
             cancelread = true; Edit_RW.Text = ""; this.panel_RW.BackColor = tabPage_ReadWrite.BackColor;
         }
 
-        private void menuItem3_Click(object sender, System.EventArgs e)
+        private void menuItem_InitReader_Click(object sender, System.EventArgs e)
         {
             InitializeInterface(sender);
         }
@@ -1142,7 +1142,7 @@ namespace CALTATRA.ClassTest
             }
         }
 
-        private void button2_Click(object sender, EventArgs e)
+        private void button_LEGICCancel_Click(object sender, EventArgs e)
         {
             cancelread = true;
         }

@@ -141,8 +141,8 @@ namespace ClassTest.Tests
         [Theory]
         [InlineData("button_ReadTag", "button_Cancel", "Timer_Scan", "Timer_Scan_Tick")]
         [InlineData("button_ReadTag", null, "Timer_Scan", "Timer_Scan_Tick")]
-        [InlineData("button_Read", "button1", "Timer_Read", "timer_Read_Tick")]
-        [InlineData("button_LEGICReadData", "button2", "Timer_Read", "timer_Read_Tick")]
+        [InlineData("button_Read", "button_RWCancel", "Timer_Read", "timer_Read_Tick")]
+        [InlineData("button_LEGICReadData", "button_LEGICCancel", "Timer_Read", "timer_Read_Tick")]
         public void CancelOrTabChange_StopsTheRunningLoop(string start, string cancel, string timer, string handler)
         {
             Start(null, "7", "E004010012345679");
