@@ -16,7 +16,7 @@ namespace CALTATRA.ClassTest
         /// ergeb holds the last reader result code; 0 means success, and ErrorText reports it.
         /// </summary>
         private int i, ergeb;
-        private static string Strg, OLD_UIDText="";
+        private static string OLD_UIDText="";
         private System.Windows.Forms.StatusBar StatusBar_Main;
         private System.Windows.Forms.MainMenu mainMenu;
         private System.Windows.Forms.MenuItem menuItem_Program;
@@ -156,8 +156,7 @@ namespace CALTATRA.ClassTest
                 // check for reader info
                 if (Reader.Reader_Connected == 1)
                 {
-                    Strg = String.Format("READER ID {0}, driver ver {1}.{2} initialized.", Reader.Reader_Id, Reader.Version_Main_Driver_Engine, Reader.Version_Sub_Driver_Engine); ;
-                    this.StatusBar_Main.Text = Strg;
+                    this.StatusBar_Main.Text = String.Format("READER ID {0}, driver ver {1}.{2} initialized.", Reader.Reader_Id, Reader.Version_Main_Driver_Engine, Reader.Version_Sub_Driver_Engine);
                     BeepFunction.SuccessBeep();
                 }
                 else
@@ -664,8 +663,7 @@ namespace CALTATRA.ClassTest
             // NOW, check to see if a reader is there, and if so, what version (optional)
             if (Reader.Reader_Connected == 1)
             {
-                Strg = String.Format("READER ID {0}, driver ver {1}.{2} initialized.", Reader.Reader_Id, Reader.Version_Main_Driver_Engine, Reader.Version_Sub_Driver_Engine); ;
-                this.StatusBar_Main.Text = Strg;
+                this.StatusBar_Main.Text = String.Format("READER ID {0}, driver ver {1}.{2} initialized.", Reader.Reader_Id, Reader.Version_Main_Driver_Engine, Reader.Version_Sub_Driver_Engine);
                 BeepFunction.SuccessBeep();
             }
             else
@@ -943,7 +941,6 @@ namespace CALTATRA.ClassTest
                             // tick.
                             cancelread = true;
                             i = 0;
-                            Strg = "";
                             List<byte> strarray = new List<byte>((int)this.numeric_Bytes.Value);
 
                             while (i < this.numeric_Bytes.Value)
